@@ -40,8 +40,9 @@ namespace DeviceManager.Vsix
 		private LaunchDeviceManager(AsyncPackage package, ComponentModelDesign.IMenuCommandService commandService)
 		{
 			this.package = package ?? throw new ArgumentNullException(nameof(package));
-			// Checked for null but not stored, so no command handler is registered with it here.
+			// Registers StartAvdManager as the handler of the menu command.
 			commandService = commandService ?? throw new ArgumentNullException(nameof(commandService));
+			commandService.AddCommand(new ComponentModelDesign.MenuCommand(this.StartAvdManager, new ComponentModelDesign.CommandID(CommandSet, CommandId)));
 		}
 
 		/// <summary>

@@ -1,0 +1,43 @@
+// Stand-in for Visual Studio's Microsoft.VisualStudio.Shell.Interop and Microsoft.VisualStudio.OLE.Interop
+// types (Visual Studio does not run here): only those that the package in 002_Vsix names.
+namespace Microsoft.VisualStudio.Shell.Interop
+{
+	/// <summary>
+	/// Service type under which the host serves <see cref="IVsShell"/>.
+	/// </summary>
+	public interface SVsShell
+	{
+	}
+
+	/// <summary>
+	/// The host's shell.
+	/// </summary>
+	public interface IVsShell
+	{
+		/// <summary>
+		/// Gets the shell property <paramref name="propid"/>, one of <see cref="__VSSPROPID"/>.
+		/// </summary>
+		int GetProperty(int propid, out object pvar);
+	}
+
+	/// <summary>
+	/// Shell property ids.
+	/// </summary>
+	public enum __VSSPROPID
+	{
+		/// <summary>
+		/// The directory of the host's executable (Common7/IDE).
+		/// </summary>
+		VSSPROPID_InstallDirectory = 1,
+	}
+}
+
+namespace Microsoft.VisualStudio.OLE.Interop
+{
+	/// <summary>
+	/// A COM service provider.
+	/// </summary>
+	public interface IServiceProvider
+	{
+	}
+}
