@@ -45,6 +45,10 @@ namespace DeviceManager.Host
 				{
 					commandService.GlobalInvoke(command);
 				}
+
+				// Like Visual Studio, the host closes a moment after it is asked to, so that a launch
+				// just started can finish.
+				await Task.Delay(1000);
 			});
 		}
 

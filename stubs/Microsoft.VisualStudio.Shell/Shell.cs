@@ -66,12 +66,12 @@ namespace Microsoft.VisualStudio.Shell
 		/// Loads the package as the host does: on a background thread, with the host's services.
 		/// </summary>
 		/// <param name="hostServices">Every service but <see cref="IMenuCommandService"/>, which the package serves itself.</param>
-		public async Task LoadAsync(IServiceProvider hostServices, CancellationToken cancellationToken = default(CancellationToken))
+		public async Task LoadAsync(IServiceProvider hostServices)
 		{
 			this.hostServices = hostServices;
 			this.commandService = new OleMenuCommandService(hostServices);
 			await TaskScheduler.Default;
-			await this.InitializeAsync(cancellationToken, new Progress<ServiceProgressData>());
+			await this.InitializeAsync(this.DisposalToken, new Progress<ServiceProgressData>());
 		}
 
 		/// <summary>

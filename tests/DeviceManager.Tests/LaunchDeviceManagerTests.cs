@@ -36,10 +36,10 @@ namespace DeviceManager.Tests
 		[Fact]
 		public void LoadRegistersTheCommandOfTheMenuButton()
 		{
-			Host(InstallDir, null, async commandService =>
+			Host(InstallDir, null, commandService =>
 			{
 				Assert.NotNull(commandService.FindCommand(Command));
-				await Task.CompletedTask;
+				return Task.CompletedTask;
 			});
 		}
 
