@@ -30,6 +30,39 @@ namespace Microsoft.VisualStudio.Shell.Interop
 		/// </summary>
 		VSSPROPID_InstallDirectory = 1,
 	}
+
+	/// <summary>
+	/// Message box icons.
+	/// </summary>
+	public enum OLEMSGICON
+	{
+		/// <summary>
+		/// An error.
+		/// </summary>
+		OLEMSGICON_CRITICAL = 1,
+	}
+
+	/// <summary>
+	/// Message box buttons.
+	/// </summary>
+	public enum OLEMSGBUTTON
+	{
+		/// <summary>
+		/// One OK button.
+		/// </summary>
+		OLEMSGBUTTON_OK = 0,
+	}
+
+	/// <summary>
+	/// Message box default buttons.
+	/// </summary>
+	public enum OLEMSGDEFBUTTON
+	{
+		/// <summary>
+		/// The first button.
+		/// </summary>
+		OLEMSGDEFBUTTON_FIRST = 0,
+	}
 }
 
 namespace Microsoft.VisualStudio.OLE.Interop

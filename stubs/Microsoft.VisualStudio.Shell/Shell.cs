@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 
+using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Threading;
 
 namespace Microsoft.VisualStudio.Shell
@@ -46,7 +47,7 @@ namespace Microsoft.VisualStudio.Shell
 	/// <summary>
 	/// A package that the host loads asynchronously.
 	/// </summary>
-	public abstract class AsyncPackage : IAsyncServiceProvider
+	public abstract class AsyncPackage : IAsyncServiceProvider, IServiceProvider
 	{
 		private IServiceProvider hostServices;
 
@@ -79,12 +80,20 @@ namespace Microsoft.VisualStudio.Shell
 		/// </summary>
 		public Task<object> GetServiceAsync(Type serviceType)
 		{
+			return Task.FromResult(((IServiceProvider)this).GetService(serviceType));
+		}
+
+		/// <summary>
+		/// Gets the package's own command service, or the host's service of that type.
+		/// </summary>
+		object IServiceProvider.GetService(Type serviceType)
+		{
 			if (serviceType == typeof(IMenuCommandService))
 			{
-				return Task.FromResult<object>(this.commandService);
+				return this.commandService;
 			}
 
-			return Task.FromResult(this.hostServices?.GetService(serviceType));
+			return this.hostServices?.GetService(serviceType);
 		}
 
 		/// <summary>
@@ -121,6 +130,21 @@ namespace Microsoft.VisualStudio.Shell
 				// RPC_E_WRONG_THREAD
 				throw new COMException($"{callerMemberName} must be called on the UI thread.", unchecked((int)0x8001010E));
 			}
+		}
+	}
+
+	/// <summary>
+	/// Shell helpers.
+	/// </summary>
+	public static class VsShellUtilities
+	{
+		/// <summary>
+		/// Shows a message to the user; with no dialogs here, it is written to standard error and answered OK (1).
+		/// </summary>
+		public static int ShowMessageBox(IServiceProvider serviceProvider, string message, string title, OLEMSGICON icon, OLEMSGBUTTON msgButton, OLEMSGDEFBUTTON defaultButton)
+		{
+			Console.Error.WriteLine($"{title}: {message}");
+			return 1;
 		}
 	}
 

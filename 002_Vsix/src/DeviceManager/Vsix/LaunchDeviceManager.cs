@@ -77,9 +77,20 @@ namespace DeviceManager.Vsix
 		private void StartAvdManager(object sender, EventArgs e)
 		{
 			ThreadHelper.ThrowIfNotOnUIThread("StartAvdManager");
-			// The returned task is not awaited, so an exception from LaunchAsync does not reach
-			// this handler.
-			LaunchAsync();
+			// Runs the launch as a joinable task and shows the user any error it ends with, such as
+			// a declined elevation.
+			_ = this.package.JoinableTaskFactory.RunAsync(async delegate
+			{
+				try
+				{
+					await this.LaunchAsync();
+				}
+				catch (Exception ex)
+				{
+					await this.package.JoinableTaskFactory.SwitchToMainThreadAsync();
+					VsShellUtilities.ShowMessageBox(this.package, ex.Message, "Android Device Manager", OLEMSGICON.OLEMSGICON_CRITICAL, OLEMSGBUTTON.OLEMSGBUTTON_OK, OLEMSGDEFBUTTON.OLEMSGDEFBUTTON_FIRST);
+				}
+			});
 		}
 
 		public async Task LaunchAsync(params string[] args)
