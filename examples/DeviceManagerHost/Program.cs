@@ -1,4 +1,4 @@
-// Does Visual Studio's part for the package in 002_Vsix, and no more: loads DeviceManagerPackage
+// Does Visual Studio's part for the package in DeviceManager.Vsix, and no more: loads DeviceManagerPackage
 // with a shell whose install directory is the argument, shows its Tools menu item and runs that
 // command for each line typed.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for Visual Studio's Microsoft.VisualStudio.Shell.Interop and Microsoft.VisualStudio.OLE.Interop
-// types (Visual Studio does not run here): only those that the package in 002_Vsix names.
+// types (Visual Studio does not run here): only those that the package in DeviceManager.Vsix names.
 namespace Microsoft.VisualStudio.Shell.Interop
 {
 	/// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for Visual Studio's Microsoft.VisualStudio.Shell API (Visual Studio does not run here):
-// only the members that the package in 002_Vsix uses, plus the one call by which a host loads it.
+// only the members that the package in DeviceManager.Vsix uses, plus the one call by which a host loads it.
 using System;
 using System.ComponentModel.Design;
 using System.Runtime.InteropServices;
