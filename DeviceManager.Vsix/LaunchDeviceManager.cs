@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 
-using ComTypes = System.Runtime.InteropServices.ComTypes;
 using ComponentModelDesign = System.ComponentModel.Design;
 
 using Microsoft.VisualStudio.OLE.Interop;
@@ -245,7 +244,7 @@ namespace DeviceManager.Vsix
 				{
 					// Only the major version is used, e.g. version 17.4 with id "abc" gives
 					// "SOFTWARE\Xamarin\VisualStudio\17.0_abc\Android".
-					regKey = $"SOFTWARE\\Xamarin\\VisualStudio\\{version.Major}.0_{installId.ToString()}\\Android";
+					regKey = $"SOFTWARE\\Xamarin\\VisualStudio\\{version.Major}.0_{installId}\\Android";
 					System.Environment.SetEnvironmentVariable(varName, regKey, EnvironmentVariableTarget.Process);
 				}
 				else
