@@ -11,7 +11,6 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Threading;
 
-using IServiceProvider = Microsoft.VisualStudio.Shell.IAsyncServiceProvider;
 using Task = System.Threading.Tasks.Task;
 using VSInterop = Microsoft.VisualStudio.ProjectSystem.VS.Interop;
 
@@ -52,7 +51,7 @@ namespace DeviceManager.Vsix
 		/// <summary>
 		/// Gets the service provider from the owner package.
 		/// </summary>
-		private IServiceProvider ServiceProvider
+		private IAsyncServiceProvider ServiceProvider
 		{
 			get
 			{
